@@ -1,0 +1,29 @@
+using FluentMigrator.Builders.Create.Table;
+
+using MelveVo.Plugin.Misc.DiscountOrder.Domain;
+
+using Nop.Data.Mapping.Builders;
+
+namespace MelveVo.Plugin.Misc.DiscountOrder.Data
+{
+    /// <summary>
+    /// Represents a discountOrderProduct entity builder
+    /// </summary>
+    public class DiscountOrderProductBuilder : NopEntityBuilder<DiscountOrderProduct>
+    {
+        #region Methods
+
+        /// <summary>
+        /// Apply entity configuration
+        /// </summary>
+        /// <param name="table">Create table expression builder</param>
+        public override void MapEntity(CreateTableExpressionBuilder table)
+        {
+            table
+            .WithColumn(nameof(DiscountOrderProduct.DiscountOrderTypeId)).AsInt32().Indexed("IX_DiscountOrdertProductId_DiscountOrderTypeId");
+        }
+
+
+        #endregion
+    }
+}
