@@ -24,7 +24,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder
 
         public override string GetConfigurationPageUrl()
         {
-            return _webHelper.GetStoreLocation() + "Admin/DiscountOrder/Configure";
+            return _webHelper.GetStoreLocation() + "Admin/DiscountOrderSettings/Configure";
         }
 
         public override async Task InstallAsync()
@@ -114,7 +114,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder
                     Title = await localizationService.GetResourceAsync("Admin.DiscountOrder.Configuration"),
                     ControllerName = "",
                     ActionName = "",
-                    Url = "/Admin/DiscountOrder/Configure",
+                    Url = "/Admin/DiscountOrderSettings/Configure",
                     Visible = true,
                     RouteValues = new RouteValueDictionary() { { "area", null } },
                     SystemName = "DiscountOrder",
@@ -128,7 +128,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder
                     Title = await localizationService.GetResourceAsync("Admin.DiscountOrder.DiscountOrderDetail"),
                     ControllerName = "",
                     ActionName = "",
-                    Url = "/Admin/DiscountOrderDetail",
+                    Url = "/Admin/DiscountOrderAdmin/ProductList",
                     Visible = true,
                     RouteValues = new RouteValueDictionary() { { "area", null } },
                     SystemName = "DiscountOrderDetail",
@@ -142,7 +142,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder
                     Title = await localizationService.GetResourceAsync("Admin.DiscountOrder.DiscountLevelDetail"),
                     ControllerName = "",
                     ActionName = "",
-                    Url = "/Admin/DiscountOrderDetail/DiscountLevelDetailList",
+                    Url = "/Admin/DiscountOrderAdmin/CategoryList",
                     Visible = true,
                     RouteValues = new RouteValueDictionary() { { "area", null } },
                     SystemName = "DiscountLevelDetail",

@@ -48,6 +48,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder
                 {
                 }
 
+                Directory.CreateDirectory(Path.GetDirectoryName(FullPluginFileName));
                 using (FileStream fileStream = new(FullPluginFileName, FileMode.Append, FileAccess.Write, FileShare.Read))
                 using (StreamWriter streamWriter = new(fileStream))
                 {

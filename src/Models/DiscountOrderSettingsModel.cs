@@ -7,7 +7,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.DiscountOrder.Models
 {
-    public class DiscountOrderSettingsModel : BaseNopModel, ISettingsModel
+    public record DiscountOrderSettingsModel : BaseNopModel, ISettingsModel
     {
         public DiscountOrderSettingsModel()
         {

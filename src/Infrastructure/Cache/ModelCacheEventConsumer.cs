@@ -15,11 +15,11 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Infrastructure.Cache
         /// <summary>
         /// Gets a key for discount order product caching
         /// </summary>
-        public static CacheKey DiscountOrder_Product_CacheKey => new CacheKey("MelveVo.DiscountOrder.product", DiscountOrder_Pattern_PrefixCacheKey);
+        public static CacheKey DiscountOrder_Product_CacheKey => new CacheKey("MelveVo.DiscountOrder.product-{0}", DiscountOrder_Pattern_PrefixCacheKey);
 
         /// <summary>
         /// Gets a key for discount order category caching
         /// </summary>
-        public static CacheKey DiscountOrder_Category_CacheKey => new CacheKey("MelveVo.DiscountOrder.category", DiscountOrder_Pattern_PrefixCacheKey);
+        public static CacheKey DiscountOrder_Category_CacheKey => new CacheKey("MelveVo.DiscountOrder.category-{0}", DiscountOrder_Pattern_PrefixCacheKey);
     }
 }

@@ -1,4 +1,5 @@
 using MelveVo.Plugin.Misc.DiscountOrder.Domain;
+using MelveVo.Plugin.Misc.DiscountOrder.Infrastructure.Cache;
 using Nop.Core;
 using Nop.Data;
 using Nop.Services.Caching;
@@ -10,7 +11,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services.Caching
     {
         protected override async Task ClearCacheAsync(DiscountOrderProduct entity)
         {
-            await RemoveByPrefixAsync(DiscountOrderProductsByDiscountOrderIdAndProductIdAndCustomerIdAndAmountDefaults.PrefixCacheKey);
+            await RemoveByPrefixAsync(ModelCacheEventConsumer.DiscountOrder_Pattern_PrefixCacheKey);
         }
     }
 }
