@@ -21,16 +21,21 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Tests
     {
         private readonly bool _ownsDatabase;
 
-        public HostFixture() : this(Path.Combine(Path.GetTempPath(), "discountorder-" + Guid.NewGuid().ToString("N") + ".db"))
+        public HostFixture() : this(null)
         {
-            _ownsDatabase = true;
         }
 
-        public HostFixture(string databasePath)
+        /// <summary>
+        /// Starts the host again on the SQLite file of another fixture
+        /// </summary>
+        public static HostFixture Restart(string databasePath) => new(databasePath);
+
+        private HostFixture(string databasePath)
         {
-            DatabasePath = databasePath;
+            _ownsDatabase = databasePath == null;
+            DatabasePath = databasePath ?? Path.Combine(Path.GetTempPath(), "discountorder-" + Guid.NewGuid().ToString("N") + ".db");
             Factory = new WebApplicationFactory<Program>().WithWebHostBuilder(builder =>
-                builder.UseSetting("ConnectionStrings:Nop", "Data Source=" + databasePath));
+                builder.UseSetting("ConnectionStrings:Nop", "Data Source=" + DatabasePath));
             Admin = Client("1");
         }
 

@@ -21,7 +21,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Tests
 
             //a second start finds it installed
             host.Query("UPDATE Setting SET Value = '5' WHERE Name = 'discountordersettings.productnumber'");
-            new HostFixture(host.DatabasePath).Factory.Dispose();
+            HostFixture.Restart(host.DatabasePath).Factory.Dispose();
             Assert.Equal("5", host.Setting("ProductNumber"));
             Assert.Single(host.Query("SELECT * FROM InstalledPlugin"));
         }

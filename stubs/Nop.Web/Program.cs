@@ -90,9 +90,9 @@ services.AddScoped<ICategoryModelFactory, CategoryModelFactory>();
 foreach (var type in typeof(UncalledServices).GetInterfaces())
     services.AddScoped(type, _ => new UncalledServices());
 
-//settings of the current store, event consumers, then the plug-ins' registrars
+//settings of the current store (read afresh each time), event consumers, then the plug-ins' registrars
 foreach (var type in typeFinder.FindClassesOfType(typeof(ISettings)))
-    services.AddScoped(type, sp => sp.GetRequiredService<ISettingService>().LoadSettingAsync(type, sp.GetRequiredService<IStoreContext>().GetCurrentStoreAsync().Result.Id).Result);
+    services.AddTransient(type, sp => sp.GetRequiredService<ISettingService>().LoadSettingAsync(type, sp.GetRequiredService<IStoreContext>().GetCurrentStoreAsync().Result.Id).Result);
 foreach (var type in typeFinder.FindClassesOfType(typeof(IConsumer<>)))
     foreach (var consumer in type.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)))
         services.AddScoped(consumer, type);

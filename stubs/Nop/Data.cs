@@ -35,10 +35,10 @@ namespace Nop.Data
     /// <summary>The connection of a request scope to the host's SQLite file</summary>
     public class NopDataConnection : DataConnection
     {
-        public static MappingSchema MappingSchema { get; private set; }
+        public static MappingSchema EntityMappingSchema { get; private set; }
 
         public NopDataConnection(string connectionString)
-            : base(new DataOptions().UseSQLite(connectionString, SQLiteProvider.Microsoft).UseMappingSchema(MappingSchema))
+            : base(new DataOptions().UseSQLite(connectionString, SQLiteProvider.Microsoft).UseMappingSchema(EntityMappingSchema))
         {
         }
 
@@ -50,7 +50,7 @@ namespace Nop.Data
             foreach (var type in entityTypes)
                 map.MakeGenericMethod(type).Invoke(null, new object[] { builder });
             builder.Build();
-            MappingSchema = builder.MappingSchema;
+            EntityMappingSchema = builder.MappingSchema;
         }
 
         private static void MapEntity<T>(FluentMappingBuilder builder) where T : BaseEntity =>
