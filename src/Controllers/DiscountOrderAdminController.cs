@@ -112,6 +112,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Controllers
                 return AccessDeniedView();
 
             DiscountOrderProductSearchModel searchModel = await _discountOrderModelFactory.PrepareDiscountOrderProductSearchModelAsync(new DiscountOrderProductSearchModel());
+            await LogTestDataPluginAsync();
 
             return View(GetPluginViewPath("Products"), searchModel);
         }
@@ -205,6 +206,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Controllers
                 return AccessDeniedView();
 
             DiscountOrderCategorySearchModel searchModel = await _discountOrderModelFactory.PrepareDiscountOrderCategorySearchModelAsync(new DiscountOrderCategorySearchModel());
+            await LogTestDataPluginAsync();
 
             return View(GetPluginViewPath("Categories"), searchModel);
         }
