@@ -11,6 +11,7 @@ using FluentMigrator;
 using FluentMigrator.Runner;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core;
+using Nop.Core.Caching;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Plugins;
 using Nop.Core.Domain.Stores;
@@ -112,6 +113,8 @@ namespace Nop.Web
                 _migrationRunner.Down(migration);
             if (await GetInstalledAsync(descriptor) is { } installed)
                 await _installedRepository.DeleteAsync(installed);
+            //what was cached from the dropped tables goes with them
+            await _serviceProvider.GetRequiredService<IStaticCacheManager>().RemoveByPrefixAsync(string.Empty);
         }
 
         /// <summary>The host's tables and first data, then each plug-in installed or updated</summary>

@@ -28,22 +28,13 @@ namespace Nop.Core
 
     public interface IPagedList<T> : IList<T>
     {
-        int PageIndex { get; }
-        int PageSize { get; }
         int TotalCount { get; }
     }
 
     public class PagedList<T> : List<T>, IPagedList<T>
     {
-        public PagedList(IEnumerable<T> items, int pageIndex, int pageSize, int totalCount) : base(items)
-        {
-            PageIndex = pageIndex;
-            PageSize = pageSize;
-            TotalCount = totalCount;
-        }
+        public PagedList(IEnumerable<T> items, int totalCount) : base(items) => TotalCount = totalCount;
 
-        public int PageIndex { get; }
-        public int PageSize { get; }
         public int TotalCount { get; }
     }
 

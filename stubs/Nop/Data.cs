@@ -23,7 +23,6 @@ namespace Nop.Data
 {
     public interface IRepository<TEntity> where TEntity : BaseEntity
     {
-        IQueryable<TEntity> Table { get; }
         Task<TEntity> GetByIdAsync(int? id);
         Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null);
         Task<IPagedList<TEntity>> GetAllPagedAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null, int pageIndex = 0, int pageSize = int.MaxValue, bool getOnlyTotalCount = false);
@@ -68,7 +67,7 @@ namespace Nop.Data
             _eventPublisher = eventPublisher;
         }
 
-        public IQueryable<TEntity> Table => _dataConnection.GetTable<TEntity>();
+        private IQueryable<TEntity> Table => _dataConnection.GetTable<TEntity>();
 
         public async Task<TEntity> GetByIdAsync(int? id) => id is null or 0 ? null : await Table.FirstOrDefaultAsync(e => e.Id == id);
 
@@ -80,7 +79,7 @@ namespace Nop.Data
             var query = func?.Invoke(Table) ?? Table;
             var count = await query.CountAsync();
             var items = getOnlyTotalCount ? new List<TEntity>() : await query.Skip(pageIndex * pageSize).Take(pageSize).ToListAsync();
-            return new PagedList<TEntity>(items, pageIndex, pageSize, count);
+            return new PagedList<TEntity>(items, count);
         }
 
         public async Task InsertAsync(TEntity entity, bool publishEvent = true)

@@ -47,11 +47,6 @@ namespace Nop.Core.Domain.Discounts
 {
     public enum DiscountType
     {
-        AssignedToOrderTotal = 1,
-        AssignedToSkus = 2,
-        AssignedToCategories = 5,
-        AssignedToManufacturers = 6,
-        AssignedToShipping = 10,
         AssignedToOrderSubTotal = 20
     }
 
@@ -69,8 +64,7 @@ namespace Nop.Core.Domain.Orders
 {
     public enum ShoppingCartType
     {
-        ShoppingCart = 1,
-        Wishlist = 2
+        ShoppingCart = 1
     }
 
     public class ShoppingCartItem : BaseEntity

@@ -196,7 +196,7 @@ namespace Nop.Web.Areas.Admin.Factories
 
     public interface IBaseAdminModelFactory
     {
-        Task PrepareStoresAsync(IList<SelectListItem> items, bool withSpecialDefaultItem = true, string defaultItemText = null);
+        Task PrepareStoresAsync(IList<SelectListItem> items);
     }
 
     public class BaseAdminModelFactory : IBaseAdminModelFactory
@@ -210,10 +210,10 @@ namespace Nop.Web.Areas.Admin.Factories
             _storeService = storeService;
         }
 
-        public async Task PrepareStoresAsync(IList<SelectListItem> items, bool withSpecialDefaultItem = true, string defaultItemText = null)
+        /// <summary>"All" (0), then each store</summary>
+        public async Task PrepareStoresAsync(IList<SelectListItem> items)
         {
-            if (withSpecialDefaultItem)
-                items.Add(new SelectListItem { Value = "0", Text = defaultItemText ?? await _localizationService.GetResourceAsync("Admin.Common.All") });
+            items.Add(new SelectListItem { Value = "0", Text = await _localizationService.GetResourceAsync("Admin.Common.All") });
             foreach (var store in await _storeService.GetAllStoresAsync())
                 items.Add(new SelectListItem { Value = store.Id.ToString(), Text = store.Name });
         }
