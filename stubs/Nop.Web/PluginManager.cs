@@ -31,7 +31,7 @@ namespace Nop.Web
         public string Version { get; set; }
         public string FileName { get; set; }
         public Assembly Assembly { get; set; }
-        public Type PluginType => Assembly.GetTypes().First(t => typeof(IPlugin).IsAssignableFrom(t) && !t.IsAbstract);
+        public Type PluginType { get; private set; }
 
         public static IList<PluginDescriptor> LoadAll(string pluginsPath)
         {
@@ -42,6 +42,7 @@ namespace Nop.Web
                 var assemblyName = Path.GetFileNameWithoutExtension(descriptor.FileName);
                 descriptor.Assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName)
                     ?? LoadOrNull(assemblyName) ?? Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(file), descriptor.FileName));
+                descriptor.PluginType = descriptor.Assembly.GetTypes().First(t => typeof(IPlugin).IsAssignableFrom(t) && !t.IsAbstract);
                 descriptors.Add(descriptor);
             }
             return descriptors;
