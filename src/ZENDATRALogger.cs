@@ -17,7 +17,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder
             _showDebugInfo = showDebugInfo;
 
             PluginFileNameKey = PluginLog.SystemName;
-            PluginFileNameKey.Replace("."," ");
+            PluginFileNameKey = PluginFileNameKey.Replace("."," ");
 
             if (PluginFileNameKey.Length == 0)
             {

@@ -95,7 +95,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Data
         /// <returns>An IQueryable representing the raw SQL query</returns>
         public virtual IQueryable<TQuery> QueryFromSql<TQuery>(string sql, params object[] parameters) where TQuery : class
         {
-            return Query<TQuery>().FromSql(sql);
+            return Query<TQuery>().FromSql(sql, parameters);
         }
 
         /// <summary>

@@ -147,7 +147,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
             if (!string.IsNullOrWhiteSpace(pluginSettings.CouponCode))
             {
                 var valid = false;
-                var discountCouponCodes = await _customerService.ParseAppliedDiscountCouponCodesAsync(await _workContext.GetCurrentCustomerAsync());
+                var discountCouponCodes = await _customerService.ParseAppliedDiscountCouponCodesAsync(customer);
                 if (discountCouponCodes != null && discountCouponCodes.Any(x => x.Equals(pluginSettings.CouponCode, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     valid = true;
@@ -250,12 +250,12 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
             //make list all product price do order
             foreach (var shoppingCartItem in cart)
             {
-                var (priceCart, _, _) = await _shoppingCartService.GetUnitPriceAsync(shoppingCartItem, includeTax);
+                var (priceCart, _, _) = await _shoppingCartService.GetUnitPriceAsync(shoppingCartItem, true);
 
                 var product = await _productService.GetProductByIdAsync(shoppingCartItem.ProductId);
                 if (product != null)
                 {
-                    var (itemSubTotal, _) = await _taxService.GetProductPriceAsync(product, priceCart, false, customer);
+                    var (itemSubTotal, _) = await _taxService.GetProductPriceAsync(product, priceCart, includeTax, customer);
 
                     for (var i = 1; i <= shoppingCartItem.Quantity; i++)
                     {
@@ -295,7 +295,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
 
                     for (var i = pluginSettings.ProductNumber; i <= countOrderProduct; i += pluginSettings.ProductNumber)
                     {
-                        myDiscountPrice += (decimal)((float)allowedUnitPrice[i - 1] * (float)pluginSettings.DiscountPercentage / 100);
+                        myDiscountPrice += allowedUnitPrice[i - 1] * pluginSettings.DiscountPercentage / 100;
                         sb2.AppendLine($"GetOrderSubtotalDiscount allowedUnitPrice[i] {allowedUnitPrice[i - 1]}");
                     }
                     break;
@@ -306,7 +306,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
 
                     for (var j = 0; j < countDiscountOrderProduct; j++)
                     {
-                        myDiscountPrice += (decimal)((float)allowedUnitPrice[j] * (float)pluginSettings.DiscountPercentage / 100);
+                        myDiscountPrice += allowedUnitPrice[j] * pluginSettings.DiscountPercentage / 100;
                         sb2.AppendLine($"GetOrderSubtotalDiscount allowedUnitPrice[j] {allowedUnitPrice[j]}");
                     }
                     break;
@@ -314,7 +314,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
                     if (countOrderProduct < pluginSettings.ProductNumber)
                         break;
 
-                    myDiscountPrice += (decimal)((float)allowedUnitPrice[pluginSettings.ProductNumber - 1] * (float)pluginSettings.DiscountPercentage / 100);
+                    myDiscountPrice += allowedUnitPrice[pluginSettings.ProductNumber - 1] * pluginSettings.DiscountPercentage / 100;
                     if (pluginSettings.showDebugInfo)
                     {
                         sb2.AppendLine($"GetOrderSubtotalDiscount ForOneProduct {pluginSettings.ProductNumber} unitPrice {allowedUnitPrice[pluginSettings.ProductNumber - 1]} SortProductKey {pluginSettings.SortProductKey} myDiscountPrice {myDiscountPrice}");
@@ -330,7 +330,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
                         if (countOrderProduct - k > pluginSettings.ProductNumber)
                             break;
 
-                        myDiscountPrice += (decimal)((float)allowedUnitPrice[k] * (float)pluginSettings.DiscountPercentage / 100);
+                        myDiscountPrice += allowedUnitPrice[k] * pluginSettings.DiscountPercentage / 100;
                         sb2.AppendLine($"GetOrderSubtotalDiscount allowedUnitPrice[j] {allowedUnitPrice[k]}");
                     }
                     break;
@@ -351,12 +351,12 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
                         var createPriceSameProduct = new List<decimal>();
                         foreach (var scItem in cart.Where(c => c.ProductId == discountProduct.Key))
                         {
-                            var (priceCart, _, _) = await _shoppingCartService.GetUnitPriceAsync(scItem, includeTax);
+                            var (priceCart, _, _) = await _shoppingCartService.GetUnitPriceAsync(scItem, true);
 
                             var product = await _productService.GetProductByIdAsync(scItem.ProductId);
                             if (product != null)
                             {
-                                var (itemSubTotal, _) = await _taxService.GetProductPriceAsync(product, priceCart, false, customer);
+                                var (itemSubTotal, _) = await _taxService.GetProductPriceAsync(product, priceCart, includeTax, customer);
 
                                 for (var i = 1; i <= scItem.Quantity; i++)
                                 {
@@ -367,7 +367,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
 
                         for (var i = pluginSettings.ProductNumber; i <= createPriceSameProduct.Count(); i += pluginSettings.ProductNumber)
                         {
-                            myDiscountPrice += (decimal)((float)createPriceSameProduct[i - 1] * (float)pluginSettings.DiscountPercentage / 100);
+                            myDiscountPrice += createPriceSameProduct[i - 1] * pluginSettings.DiscountPercentage / 100;
                             sb2.AppendLine($"GetOrderSubtotalDiscount allowedUnitPrice[i] {createPriceSameProduct[i - 1]}");
                         }
 
@@ -389,12 +389,12 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
                         var createPriceSameProduct = new List<decimal>();
                         foreach (var scItem in cart.Where(c => c.ProductId == discountProduct.ProductId && c.AttributesXml == discountProduct.AttributesXml))
                         {
-                            var (priceCart, _, _) = await _shoppingCartService.GetUnitPriceAsync(scItem, includeTax);
+                            var (priceCart, _, _) = await _shoppingCartService.GetUnitPriceAsync(scItem, true);
 
                             var product = await _productService.GetProductByIdAsync(scItem.ProductId);
                             if (product != null)
                             {
-                                var (itemSubTotal, _) = await _taxService.GetProductPriceAsync(product, priceCart, false, customer);
+                                var (itemSubTotal, _) = await _taxService.GetProductPriceAsync(product, priceCart, includeTax, customer);
 
                                 for (var i = 1; i <= scItem.Quantity; i++)
                                 {
@@ -405,7 +405,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
 
                         for (var i = pluginSettings.ProductNumber; i <= createPriceSameProduct.Count(); i += pluginSettings.ProductNumber)
                         {
-                            myDiscountPrice += (decimal)((float)createPriceSameProduct[i - 1] * (float)pluginSettings.DiscountPercentage / 100);
+                            myDiscountPrice += createPriceSameProduct[i - 1] * pluginSettings.DiscountPercentage / 100;
                             sb2.AppendLine($"GetOrderSubtotalDiscount allowedUnitPrice[i] {createPriceSameProduct[i - 1]}");
                         }
 
@@ -432,7 +432,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
                 }
 
                 discountAmount = myDiscountPrice;
-                appliedDiscounts.Add(discount);
+                appliedDiscounts = new List<Discount> { discount };
             }
 
             if (discountAmount < decimal.Zero)
