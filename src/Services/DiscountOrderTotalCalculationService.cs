@@ -47,7 +47,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
         private readonly ShoppingCartSettings _shoppingCartSettings;
         private readonly TaxSettings _taxSettings;
         private readonly ICategoryService _categoryService;
-        private readonly IDiscountOrderService _installmentService;
+        private readonly IDiscountOrderService _discountOrderService;
         private readonly DiscountOrderSettings _discountOrderSettings;
         private readonly ZENDATRALogger _logger;
 
@@ -105,7 +105,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
             _shoppingCartSettings = shoppingCartSettings;
             _taxSettings = taxSettings;
             _categoryService = categoryService;
-            _installmentService = discountOrderService;
+            _discountOrderService = discountOrderService;
             _discountOrderSettings = discountOrderSettings;
             _logger = new ZENDATRALogger(true);
         }
@@ -186,8 +186,8 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
                     return (discountAmount, appliedDiscounts);
             }
 
-            var discountProducts = await _installmentService.GetDiscountOrderProductsPerStoreAsync(store.Id);
-            var discountCategories = await _installmentService.GetDiscountOrderCategoriesPerStoreAsync(store.Id);
+            var discountProducts = await _discountOrderService.GetDiscountOrderProductsPerStoreAsync(store.Id);
+            var discountCategories = await _discountOrderService.GetDiscountOrderCategoriesPerStoreAsync(store.Id);
 
             var sb = new StringBuilder();
             if (pluginSettings.showDebugInfo)
@@ -337,8 +337,8 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
                 case DiscountOrderType.TheSameProduct:
                     sb2.AppendLine($"GetOrderSubtotalDiscount TheSameProduct {pluginSettings.ProductNumber}");
 
-                    var cartItemsA = cart.GroupBy(c => c.ProductId).Select(t => new { t.Key, quantity = t.Sum(k => k.Quantity) }).Where(c => c.quantity >= pluginSettings.ProductNumber).ToList();
-                    foreach (var discountProduct in cartItemsA)
+                    var sameProductQuantities = cart.GroupBy(c => c.ProductId).Select(t => new { t.Key, quantity = t.Sum(k => k.Quantity) }).Where(c => c.quantity >= pluginSettings.ProductNumber).ToList();
+                    foreach (var discountProduct in sameProductQuantities)
                     {
                         sb2.AppendLine($"GetOrderSubtotalDiscount Product: {discountProduct.Key} quantity {discountProduct.quantity}");
 
@@ -348,7 +348,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
                             continue;
                         }
 
-                        var createPriceSameProduct = new List<decimal>();
+                        var sameProductUnitPrices = new List<decimal>();
                         foreach (var scItem in cart.Where(c => c.ProductId == discountProduct.Key))
                         {
                             var (priceCart, _, _) = await _shoppingCartService.GetUnitPriceAsync(scItem, true);
@@ -360,23 +360,23 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
 
                                 for (var i = 1; i <= scItem.Quantity; i++)
                                 {
-                                    createPriceSameProduct.Add(itemSubTotal);
+                                    sameProductUnitPrices.Add(itemSubTotal);
                                 }
                             }
                         }
 
-                        for (var i = pluginSettings.ProductNumber; i <= createPriceSameProduct.Count(); i += pluginSettings.ProductNumber)
+                        for (var i = pluginSettings.ProductNumber; i <= sameProductUnitPrices.Count(); i += pluginSettings.ProductNumber)
                         {
-                            myDiscountPrice += createPriceSameProduct[i - 1] * pluginSettings.DiscountPercentage / 100;
-                            sb2.AppendLine($"GetOrderSubtotalDiscount allowedUnitPrice[i] {createPriceSameProduct[i - 1]}");
+                            myDiscountPrice += sameProductUnitPrices[i - 1] * pluginSettings.DiscountPercentage / 100;
+                            sb2.AppendLine($"GetOrderSubtotalDiscount allowedUnitPrice[i] {sameProductUnitPrices[i - 1]}");
                         }
 
                     }
                     break;
                 case DiscountOrderType.TheSameProductAttributes:
                     sb2.AppendLine($"GetOrderSubtotalDiscount TheSameProduct {pluginSettings.ProductNumber}");
-                    var cartItemsA1 = cart.GroupBy(c => new { c.ProductId, c.AttributesXml }).Select(t => new { t.Key.ProductId, t.Key.AttributesXml, quantity = t.Sum(k => k.Quantity) }).Where(c => c.quantity >= pluginSettings.ProductNumber).ToList();
-                    foreach (var discountProduct in cartItemsA1)
+                    var sameProductAttributesQuantities = cart.GroupBy(c => new { c.ProductId, c.AttributesXml }).Select(t => new { t.Key.ProductId, t.Key.AttributesXml, quantity = t.Sum(k => k.Quantity) }).Where(c => c.quantity >= pluginSettings.ProductNumber).ToList();
+                    foreach (var discountProduct in sameProductAttributesQuantities)
                     {
                         sb2.AppendLine($"GetOrderSubtotalDiscount Product: {discountProduct.ProductId} overrideAttributesXml {discountProduct.AttributesXml} quantity {discountProduct.quantity}");
 
@@ -386,7 +386,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
                             continue;
                         }
 
-                        var createPriceSameProduct = new List<decimal>();
+                        var sameProductUnitPrices = new List<decimal>();
                         foreach (var scItem in cart.Where(c => c.ProductId == discountProduct.ProductId && c.AttributesXml == discountProduct.AttributesXml))
                         {
                             var (priceCart, _, _) = await _shoppingCartService.GetUnitPriceAsync(scItem, true);
@@ -398,15 +398,15 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
 
                                 for (var i = 1; i <= scItem.Quantity; i++)
                                 {
-                                    createPriceSameProduct.Add(itemSubTotal);
+                                    sameProductUnitPrices.Add(itemSubTotal);
                                 }
                             }
                         }
 
-                        for (var i = pluginSettings.ProductNumber; i <= createPriceSameProduct.Count(); i += pluginSettings.ProductNumber)
+                        for (var i = pluginSettings.ProductNumber; i <= sameProductUnitPrices.Count(); i += pluginSettings.ProductNumber)
                         {
-                            myDiscountPrice += createPriceSameProduct[i - 1] * pluginSettings.DiscountPercentage / 100;
-                            sb2.AppendLine($"GetOrderSubtotalDiscount allowedUnitPrice[i] {createPriceSameProduct[i - 1]}");
+                            myDiscountPrice += sameProductUnitPrices[i - 1] * pluginSettings.DiscountPercentage / 100;
+                            sb2.AppendLine($"GetOrderSubtotalDiscount allowedUnitPrice[i] {sameProductUnitPrices[i - 1]}");
                         }
 
                     }
