@@ -130,9 +130,8 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Controllers
                 SerialNumber = discountOrderSettings.SerialNumber
             };
 
-            foreach (var opt in Enum.GetValues(typeof(DiscountOrderType)))
+            foreach (var option in Enum.GetValues<DiscountOrderType>())
             {
-                var option = (DiscountOrderType)opt;
                 model.AvailableDiscountOrderTypes.Add(new SelectListItem
                 {
                     Text = await _localizationService.GetLocalizedEnumAsync(option),
@@ -141,9 +140,8 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Controllers
                 });
             }
 
-            foreach (var opt in Enum.GetValues(typeof(SortProductKey)))
+            foreach (var option in Enum.GetValues<SortProductKey>())
             {
-                var option = (SortProductKey)opt;
                 model.AvailableSortProductKeys.Add(new SelectListItem { Text = CommonHelper.ConvertEnum(option.ToString()), Value = option.ToString(), Selected = option == discountOrderSettings.SortProductKey });
             }
 
