@@ -37,11 +37,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
         public virtual async Task<IList<DiscountOrderProduct>> GetDiscountOrderProductsPerStoreAsync(int storeId = 0)
         {
             var key = _staticCacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.DiscountOrder_Product_CacheKey, storeId);
-            return await _staticCacheManager.GetAsync(key, async () =>
-            {
-                var discountOrderProducts = await GetAllDiscountOrderProductsAsync(storeId: storeId);
-                return discountOrderProducts;
-            });
+            return await _staticCacheManager.GetAsync(key, async () => await GetAllDiscountOrderProductsAsync(storeId: storeId));
         }
 
         /// <summary>
@@ -67,14 +63,14 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
         /// <summary>
         /// Get discountOrderProduct by identifier key
         /// </summary>
-        /// <param name="discountOrderProduct">discountOrderProduct identifier key</param>
+        /// <param name="discountOrderProductId">discountOrderProduct identifier key</param>
         /// <returns>discountOrderProduct</returns>
-        public virtual async Task<DiscountOrderProduct> GetDiscountOrderProductByIdAsync(int discountOrderProduct)
+        public virtual async Task<DiscountOrderProduct> GetDiscountOrderProductByIdAsync(int discountOrderProductId)
         {
-            if (discountOrderProduct == 0)
+            if (discountOrderProductId == 0)
                 return null;
 
-            return await _discountOrderProductRepository.GetByIdAsync(discountOrderProduct);
+            return await _discountOrderProductRepository.GetByIdAsync(discountOrderProductId);
         }
 
         /// <summary>
@@ -121,11 +117,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
         public virtual async Task<IList<DiscountOrderCategory>> GetDiscountOrderCategoriesPerStoreAsync(int storeId = 0)
         {
             var key = _staticCacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.DiscountOrder_Category_CacheKey, storeId);
-            return await _staticCacheManager.GetAsync(key, async () =>
-            {
-                var discountOrderCategories = await GetAllDiscountOrderCategoriesAsync(storeId: storeId);
-                return discountOrderCategories;
-            });
+            return await _staticCacheManager.GetAsync(key, async () => await GetAllDiscountOrderCategoriesAsync(storeId: storeId));
         }
 
         /// <summary>
@@ -151,14 +143,14 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
         /// <summary>
         /// Get discountOrderCategory by identifier key
         /// </summary>
-        /// <param name="discountOrderCategory">discountOrderCategory identifier key</param>
+        /// <param name="discountOrderCategoryId">discountOrderCategory identifier key</param>
         /// <returns>discountOrderCategory</returns>
-        public virtual async Task<DiscountOrderCategory> GetDiscountOrderCategoryByIdAsync(int discountOrderCategory)
+        public virtual async Task<DiscountOrderCategory> GetDiscountOrderCategoryByIdAsync(int discountOrderCategoryId)
         {
-            if (discountOrderCategory == 0)
+            if (discountOrderCategoryId == 0)
                 return null;
 
-            return await _discountOrderCategoryRepository.GetByIdAsync(discountOrderCategory);
+            return await _discountOrderCategoryRepository.GetByIdAsync(discountOrderCategoryId);
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
 
         Task<IPagedList<DiscountOrderProduct>> GetAllDiscountOrderProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue - 1, int storeId = 0);
 
-        Task<DiscountOrderProduct> GetDiscountOrderProductByIdAsync(int discountOrderProduct);
+        Task<DiscountOrderProduct> GetDiscountOrderProductByIdAsync(int discountOrderProductId);
 
         Task DeleteDiscountOrderProductAsync(DiscountOrderProduct discountOrderProduct);
 
@@ -21,7 +21,7 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Services
 
         Task<IPagedList<DiscountOrderCategory>> GetAllDiscountOrderCategoriesAsync(int pageIndex = 0, int pageSize = int.MaxValue - 1, int storeId = 0);
 
-        Task<DiscountOrderCategory> GetDiscountOrderCategoryByIdAsync(int discountOrderCategory);
+        Task<DiscountOrderCategory> GetDiscountOrderCategoryByIdAsync(int discountOrderCategoryId);
 
         Task DeleteDiscountOrderCategoryAsync(DiscountOrderCategory discountOrderCategory);
 
