@@ -63,14 +63,12 @@ namespace MelveVo.Plugin.Misc.DiscountOrder
         }
         public async override Task UpdateAsync(string currentVersion, string targetVersion)
         {
+            ISettingService settingService = EngineContext.Current.Resolve<ISettingService>();
+            DiscountOrderSettings discountOrderSettings = EngineContext.Current.Resolve<DiscountOrderSettings>();
+            if (discountOrderSettings.Version < 107)
             {
-                ISettingService settingService = EngineContext.Current.Resolve<ISettingService>();
-                DiscountOrderSettings dorderSettings = EngineContext.Current.Resolve<DiscountOrderSettings>();
-                if (dorderSettings.Version < 107)
-                {
-                    dorderSettings.Version = 107;
-                    await settingService.SaveSettingAsync(dorderSettings);
-                }
+                discountOrderSettings.Version = 107;
+                await settingService.SaveSettingAsync(discountOrderSettings);
             }
         }
         public async Task ManageSiteMapAsync(SiteMapNode rootNode)

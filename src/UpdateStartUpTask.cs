@@ -9,9 +9,9 @@ namespace MelveVo.Plugin.Misc.DiscountOrder
     {
         public void Execute()
         {
-            var pluginR = EngineContext.Current.Resolve<IPluginService>();
+            var pluginService = EngineContext.Current.Resolve<IPluginService>();
 
-            var plugin = pluginR.GetPluginDescriptorBySystemName<IPlugin>(PluginLog.SystemName, LoadPluginsMode.InstalledOnly);
+            var plugin = pluginService.GetPluginDescriptorBySystemName<IPlugin>(PluginLog.SystemName, LoadPluginsMode.InstalledOnly);
             while (plugin != null)
             {
                 if (!plugin.Installed)
