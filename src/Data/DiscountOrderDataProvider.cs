@@ -43,8 +43,8 @@ namespace MelveVo.Plugin.Misc.DiscountOrder.Data
         {
             if (string.IsNullOrWhiteSpace(sql))
                 return;
-            if (_dataProvider is MsSqlNopDataProvider)
-                ((MsSqlNopDataProvider)_dataProvider).ExecuteSqlScript(sql);
+            if (_dataProvider is MsSqlNopDataProvider msSqlDataProvider)
+                msSqlDataProvider.ExecuteSqlScript(sql);
         }
 
         /// <summary>
